@@ -250,6 +250,7 @@ namespace KNmMemgrBD
             // The type of the channel is not checked here, but Dispose casts this channel to
             // IClientChannel.
             com = new ServiceWrapper<IKNmMemgrWCF>(valueA, valueB).Channel;
+            ((System.ServiceModel.ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
