@@ -42,7 +42,7 @@ namespace AppServer
             lock (db)
                 using (SqliteCommand cmd = new SqliteCommand(sql, db))
                 {
-                    for (int i = 0; values != null && i < values.Length; i++)
+                    for (int i = 0; i < values.Length; i++)
                         cmd.Parameters.AddWithValue("@p" + (i + 1), values[i]);
                     List<string> rows = new List<string>();
                     try
