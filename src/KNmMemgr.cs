@@ -42,8 +42,8 @@ namespace KNmMemgrBD
         /// <summary>
         /// Rebuilds the channel from the last endpoint values and replays the last login payload,
         /// so a retry runs in a fresh session. This only works after Set_Appserver and ProgramLogin
-        /// have each succeeded once. A login result of 1 is raised as a COM error carrying the
-        /// server's text.
+        /// have each succeeded once. A login result of 1 is raised as a COM error carrying its
+        /// error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -81,12 +81,9 @@ namespace KNmMemgrBD
                 if (valor == null) return DBNull.Value;
                 return valor;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (valor == null) return DBNull.Value;
-                return valor;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e) { throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message); }
         }
@@ -240,13 +237,15 @@ namespace KNmMemgrBD
         #endregion
         #region IKNmMemgr Members
         /// <summary>
-        /// This must be called before any other member. Each call replaces the channel but leaves
-        /// the previous one open.
+        /// This must be called before any other member. Each call replaces the channel and aborts
+        /// the previous one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.ICommunicationObject)com).Abort();
             // The type of the channel is not checked here, but Dispose casts this channel to
             // IClientChannel.
             com = new ServiceWrapper<IKNmMemgrWCF>(valueA, valueB).Channel;
@@ -276,8 +275,8 @@ namespace KNmMemgrBD
 
         /// <summary>
         /// This stores the payload before sending it, so the value is kept even when the login call
-        /// fails. A communication failure or timeout returns 0, with p_data_out set to 0 and the
-        /// error text in p_txtError, instead of throwing.
+        /// fails. A communication failure or timeout returns the error code 1, with p_data_out set
+        /// to 0 and the error text in p_txtError, instead of throwing.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -298,13 +297,13 @@ namespace KNmMemgrBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e) { throw new System.Runtime.InteropServices.COMException(e.Message); }
         }
@@ -440,7 +439,7 @@ namespace KNmMemgrBD
         {
             try
             {
-                // The cast is repeated inside each retry block because locals declared in the try
+                // The cast is repeated inside the retry block because locals declared in the try
                 // block are not in scope in the catch blocks.
                 object[] data_in = (object[])pDataIN; object[] data_out;
                 int resp = com.EjecutarSQL(data_in, out data_out, out pStError); pDataOUT = data_out; return resp;
@@ -454,11 +453,9 @@ namespace KNmMemgrBD
                 object[] data_in = (object[])pDataIN; object[] data_out;
                 int resp = com.EjecutarSQL(data_in, out data_out, out pStError); pDataOUT = data_out; return resp;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object[] data_in = (object[])pDataIN; object[] data_out;
-                int resp = com.EjecutarSQL(data_in, out data_out, out pStError); pDataOUT = data_out; return resp;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e) { throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message); }
         }

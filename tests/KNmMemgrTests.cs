@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KNmMemgrBD.Tests
@@ -38,6 +40,20 @@ namespace KNmMemgrBD.Tests
             object data_out;
             string error;
             Assert.Equal("", memgr.EjecutarSQL(data_in, out data_out, out error) == 0 ? "" : error);
+        }
+
+        /// <summary>
+        /// Makes each insert into table take a few seconds on the server and gives memgr's channel a
+        /// short timeout, so memgr's next insert times out on the client and still runs on the
+        /// server. Closing a channel whose call timed out stalls Mono's ServiceHost, so memgr is
+        /// left open.
+        /// </summary>
+        private void Slow(KNmMemgr memgr, string table)
+        {
+            Sql(memgr, "CREATE VIEW IF NOT EXISTS SLOW AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 10000000) SELECT max(x) AS m FROM c");
+            Sql(memgr, "CREATE TRIGGER SLOW_" + table + " AFTER INSERT ON " + table + " BEGIN SELECT m FROM SLOW; END");
+            ((IContextChannel)typeof(KNmMemgr).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(memgr)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+            opened.Remove(memgr);
         }
 
         [Fact]
@@ -78,6 +94,9 @@ namespace KNmMemgrBD.Tests
             int recs;
             object prms = DBNull.Value;
             Assert.Equal("01\tBogota\n02\tPopular", memgr.AS_GetRecords("BANCOS", -1, out recs, 0, null, ref prms, ref owner));
+            Slow(memgr, "BANCOS");
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => memgr.AS_ApplyUpdates("BANCOS", "03\tAgrario", -1, out errors, ref owner)).Message);
+            Assert.Equal("01\tBogota\n02\tPopular\n03\tAgrario", Login().AS_GetRecords("BANCOS", -1, out recs, 0, null, ref prms, ref owner));
         }
 
         [Fact]
@@ -166,6 +185,10 @@ namespace KNmMemgrBD.Tests
             string error;
             Assert.Equal(0, memgr.EjecutarSQL(new object[] { "SELECT * FROM MONEDAS WHERE CODIGO = @p1", "COP" }, out data_out, out error));
             Assert.Equal(new object[] { "COP\tPeso" }, (object[])data_out);
+            Slow(memgr, "MONEDAS");
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => memgr.EjecutarSQL(new object[] { "INSERT INTO MONEDAS VALUES (@p1, @p2)", "USD", "Dolar" }, out data_out, out error)).Message);
+            Login().EjecutarSQL(new object[] { "SELECT count(*) FROM MONEDAS WHERE CODIGO = @p1", "USD" }, out data_out, out error);
+            Assert.Equal(new object[] { "1" }, (object[])data_out);
         }
 
         [Fact]
@@ -181,8 +204,9 @@ namespace KNmMemgrBD.Tests
                 own.Kill();
                 own.Output.Clear();
                 own.Start();
-                Assert.Equal(0, memgr.EjecutarSQL(new object[] { "SELECT @p1", "uno" }, out data_out, out error));
-                Assert.Equal(new object[] { "uno" }, (object[])data_out);
+                int recs;
+                object prms = "uno";
+                Assert.Equal("uno", memgr.AS_GetRecords("X", -1, out recs, 0, "SELECT @p1", ref prms, ref owner));
                 Assert.Contains("login accepted: eva", own.Output);
             }
         }
