@@ -15,7 +15,7 @@ namespace KNmMemgrBD
         /// The two values are handed to ServiceWrapper to build the channel; call this before
         /// anything else.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();

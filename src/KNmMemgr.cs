@@ -28,8 +28,8 @@ namespace KNmMemgrBD
         /// These are the endpoint arguments from the last Set_Appserver call, kept so the channel
         /// can be rebuilt with the same values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// This user-facing text replaces the WCF message for timeouts and for communication
         /// failures that are not retried.
@@ -47,7 +47,7 @@ namespace KNmMemgrBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             // ProgramLogin overwrites g_data_in with the same payload it is given, so every
             // reconnect replays the most recent login.
             if (ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
@@ -240,15 +240,15 @@ namespace KNmMemgrBD
         /// This must be called before any other member. Each call replaces the channel and aborts
         /// the previous one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((System.ServiceModel.ICommunicationObject)com).Abort();
             // The type of the channel is not checked here, but Dispose casts this channel to
             // IClientChannel.
-            com = new ServiceWrapper<IKNmMemgrWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmMemgrWCF>(host, port).Channel;
             ((System.ServiceModel.ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
