@@ -101,7 +101,7 @@ namespace KNmMemgrBD
             object[] tmp;
             // A lone value that is not an array is wrapped in a one-element array, because the
             // service contract accepts only object[] for Params.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 tmp = (object[])Params;
             else
             {
@@ -401,8 +401,7 @@ namespace KNmMemgrBD
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int resp = com.GenerarRMT(data_in);
-                return resp;
+                return com.GenerarRMT(data_in);
             }
             catch (System.ServiceModel.FaultException e) { throw new System.Runtime.InteropServices.COMException(e.Message); }
             catch (System.ServiceModel.CommunicationException e)
